@@ -1,0 +1,76 @@
+using System;
+using System.Threading;
+using SpecopsSoft.Diagnostics;
+using SpecopsSoft.Threading;
+using Xceed.Grid;
+using Semaphore = SpecopsSoft.Threading.Semaphore;
+
+namespace EvleTra.ActiveDirectoryJanitor {
+    /// <summary>
+    /// Scans one row on a worker thread. It fills in each optional property column and then sets
+    /// the final state.
+    /// </summary>
+    internal class ScanRunner {
+        private readonly ScanGrid grid;
+        private readonly ComputerCompleted onComputerCompleted;
+        private readonly PropertyScannerBase propertyScanner;
+        private readonly ScanObjectRow row;
+        private readonly Semaphore semaphore;
+
+        public ScanRunner(
+            ScanGrid grid, ScanObjectRow row, Semaphore semaphore,
+            ComputerCompleted onComputerCompleted) {
+            this.grid = grid;
+            this.row = row;
+            this.semaphore = semaphore;
+            this.onComputerCompleted = onComputerCompleted;
+            propertyScanner = Program.CurrentScanOperation
+                .CreatePropertyScanner(this.row.ScanObject);
+        }
+        public void GetComputerInfo() {
+            try {
+                try {
+                    row.State = ScanningState.Scanning;
+                    string text = "";
+                    // Every grid column is cast to ScanPropertyColumn, including the four base
+                    // columns. A failing property does not stop the others, and only the last
+                    // error message is kept.
+                    foreach (ScanPropertyColumn column in grid.Columns) {
+                        ScanProperty property = column.Property;
+                        if (property.Optional) {
+                            try {
+                                object value =
+                                    property.InvokeProperty(propertyScanner);
+                                row.SetCellValue(column.FieldName, value);
+                            } catch (Exception ex) {
+                                text = ex.Message;
+                            }
+                        }
+                    }
+                    if (!string.IsNullOrEmpty(text)) {
+                        row.State = ScanningState.Error;
+                        row.SetCellValue("State", text);
+                    } else if (propertyScanner.Online) {
+                        row.State = ScanningState.Done;
+                    } else {
+                        row.State = ScanningState.DoneOffline;
+                    }
+                } catch (ThreadAbortException) {
+                    row.State = ScanningState.Aborted;
+                } catch (Exception ex2) {
+                    row.State = ScanningState.Error;
+                    try {
+                        row.SetCellValue("State", "Error: " + ex2.Message);
+                        Tracer.Log("[EXCPETION}: " + ex2);
+                    } catch {
+                    }
+                }
+            } finally {
+                semaphore.release();
+                if (row.State != ScanningState.Aborted) {
+                    onComputerCompleted(row);
+                }
+            }
+        }
+    }
+}
