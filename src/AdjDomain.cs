@@ -47,10 +47,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                     {
                         long? lockoutDurationTime =
                             ActiveDirectoryManager.ConvertAdLargeIntPropertyToLong(entry.Properties["lockoutDuration"]);
-                        // lockoutDuration is stored as a negative count of 100-nanosecond ticks,
-                        // so it is negated; for example -18000000000 gives 30 minutes. A null
-                        // conversion yields zero.
-                        lockOutDuration = lockoutDurationTime == null ? TimeSpan.Zero : new TimeSpan(-(long)lockoutDurationTime);
+                        lockOutDuration = lockoutDurationTime == null ? TimeSpan.Zero : new TimeSpan((long)lockoutDurationTime);
                     }
                     lockOutDurationLoaded = true;
                 }

@@ -15,7 +15,6 @@ namespace EvleTra.ActiveDirectoryJanitor
         public ChildPanel nextPanel = null;
         protected OnSelectPanel onSelectPanel = null;
         protected ChildPanel previousPanel = null;
-        public delegate void OnSelectPanel(ChildPanel panel);
 		/// <summary> 
 		/// Required designer variable.
 		/// </summary>

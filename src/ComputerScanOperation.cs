@@ -5,8 +5,8 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using CaltafenSoft.Diagnostics;
-using CaltafenSoft.Net.ActiveDirectory;
+using SpecopsSoft.Diagnostics;
+using SpecopsSoft.Net.ActiveDirectory;
 
 namespace EvleTra.ActiveDirectoryJanitor {
     /// <summary>The Scan operation for computer objects in Active Directory</summary>
@@ -130,9 +130,9 @@ namespace EvleTra.ActiveDirectoryJanitor {
                 PropertyCost.AD_Cheap, "Flag indicating if Microsoft Message Queing\nis installed on the computer.", true, typeof(Boolean)));
             AddScanProperty(new ScanProperty("MSMQInstalldate", computerPropertyScannerType, "MSMQ Date", 77, false,
                 PropertyCost.AD_Cheap, "The date that MSMQ was installed.", true, typeof(string)));
-            AddScanProperty(new ScanProperty("CaltaFenInstalled", computerPropertyScannerType, "CaltaFen", 46, false,
+            AddScanProperty(new ScanProperty("SpecOpsInstalled", computerPropertyScannerType, "CaltaFen", 46, false,
                 PropertyCost.AD_Cheap, "Flag indicating if EvleTra Suite\nis installed on the computer.", true, typeof(Boolean)));
-            AddScanProperty(new ScanProperty("CaltaFenInstalledDate", computerPropertyScannerType, "CaltaFen Date", 77, false,
+            AddScanProperty(new ScanProperty("SpecOpsInstalledDate", computerPropertyScannerType, "CaltaFen Date", 77, false,
                 PropertyCost.AD_Cheap, "The date that CaltaFen was installed.", true, typeof(string)));
             AddScanProperty(new ScanProperty("MSMQServers", computerPropertyScannerType, "MSMQ Servers", 77, false,
                 PropertyCost.Client_VeryExpensive, "The MSMQ servers the computer is using.\nCollected from the registry of the computer.", true, typeof(String)));

@@ -1,3 +1,4 @@
+using SpecopsSoft.Net.ActiveDirectory;
 using System.Windows.Forms;
 using System.Drawing;
 

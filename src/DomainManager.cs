@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using CaltafenSoft.Diagnostics;
-using CaltafenSoft.Net.ActiveDirectory;
+using SpecopsSoft.Diagnostics;
+using SpecopsSoft.Net.ActiveDirectory;
 
 namespace EvleTra.ActiveDirectoryJanitor {
     /// <summary>Class used for managing the available domains</summary>

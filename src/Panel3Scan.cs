@@ -5,9 +5,9 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using DalnoVik.Diagnostics;
-using DalnoVik.Gui;
-using DalnoVik.Net.ActiveDirectory;
+using SpecopsSoft.Diagnostics;
+using SpecopsSoft.Gui;
+using SpecopsSoft.Net.ActiveDirectory;
 using Xceed.SmartUI;
 using Xceed.SmartUI.Controls.ToolBar;
 using XceedButtons = Xceed.SmartUI.Controls.ToolBar.SmartToolBar;
@@ -81,7 +81,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				BackColor = value.LightGray;
 				pnlMiddle.BackColor = value.DarkGray;
 				toolBar.BackColor = value.LightGray;
-				imageLink1.LinkColor = value.CaltafenGray;
+				imageLink1.LinkColor = value.SpecopsGray;
 			}
 		}
 
@@ -455,7 +455,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			this.separatorTool2 = new Xceed.SmartUI.Controls.ToolBar.SeparatorTool();
 			this.toolExport = new Xceed.SmartUI.Controls.ToolBar.Tool("Export selected");
 			this.menuImages = new System.Windows.Forms.ImageList(this.components);
-			this.imageLink1 = new DalnoVik.Gui.ImageLink();
+			this.imageLink1 = new SpecopsSoft.Gui.ImageLink();
 			((System.ComponentModel.ISupportInitialize) (this.toolBar)).BeginInit();
 			this.SuspendLayout();
 			// 

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using DalnoVik.Gui;
+using SpecopsSoft.Gui;
 
 namespace EvleTra.ActiveDirectoryJanitor
 {
@@ -32,8 +32,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 			{
 				base.Theme = value;
 				BackColor = value.LightGray;
-				lblWelcome.ForeColor = value.CaltafenGray;
-				linkLabel1.LinkColor = value.CaltafenGray;
+				lblWelcome.ForeColor = value.SpecopsGray;
+				linkLabel1.LinkColor = value.SpecopsGray;
 			}
 		}
 

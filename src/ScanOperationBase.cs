@@ -10,10 +10,10 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using CaltafenSoft.Diagnostics;
-using CaltafenSoft.Net.ActiveDirectory;
-using CaltafenSoft.Threading;
-using Semaphore = CaltafenSoft.Threading.Semaphore;
+using SpecopsSoft.Diagnostics;
+using SpecopsSoft.Net.ActiveDirectory;
+using SpecopsSoft.Threading;
+using Semaphore = SpecopsSoft.Threading.Semaphore;
 
 
 namespace EvleTra.ActiveDirectoryJanitor {

@@ -12,6 +12,7 @@ namespace EvleTra.ActiveDirectoryJanitor {
             property.DataType) {
             this.property = property;
             Title = property.DisplayName;
+            Width = property.ColumnWidth;
             // The order of these checks matters. String columns never get the risk bar, and the
             // weight graph is chosen before the int viewer is tried. Types not listed here keep
             // the grid's default viewer.

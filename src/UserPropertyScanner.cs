@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using DalnoVik.Net.ActiveDirectory;
-using DalnoVik.Security;
-using DalnoVik.Diagnostics;
+using SpecopsSoft.Net.ActiveDirectory;
+using SpecopsSoft.Security;
+using SpecopsSoft.Diagnostics;
 using System.DirectoryServices;
 
 namespace EvleTra.ActiveDirectoryJanitor

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
-using DalnoVik.Net.ActiveDirectory;
+using SpecopsSoft.Net.ActiveDirectory;
 
 namespace EvleTra.ActiveDirectoryJanitor
 {
