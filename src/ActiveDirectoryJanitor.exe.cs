@@ -324,6 +324,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 					this.Top = int.Parse(regKey.GetValue("Top").ToString());
 					this.Width = int.Parse(regKey.GetValue("Width").ToString());
 					this.Height = int.Parse(regKey.GetValue("Height").ToString());
+					// Without this, CenterScreen would move the window when it is shown.
+					this.StartPosition = FormStartPosition.Manual;
 
 					// Make sure the left & top isn't outside the visible area.
 					Rectangle screen = System.Windows.Forms.Screen.PrimaryScreen.Bounds;

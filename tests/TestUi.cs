@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -26,7 +27,7 @@ namespace ActiveDirectoryJanitor.Tests
 
         static TestUi()
         {
-            string home = Path.Combine(Path.GetTempPath(), "adj-tests-" + Environment.UserName);
+            string home = Path.Combine(Path.GetTempPath(), "adj-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
             Program.TraceFile = Path.Combine(home, "trace.log");
@@ -43,6 +44,8 @@ namespace ActiveDirectoryJanitor.Tests
                 Registry.CurrentUser.DeleteSubKeyTree("Software\\CaltafenSoft", false);
             }
             Program.CurrentScanOperation = null;
+            // Each start loads the trusted domains again, as in a new process.
+            DomainManager.Domains.RemoveRange(1, DomainManager.Domains.Count - 1);
             Messages.Clear();
             answers.Clear();
             dialogs.Clear();
@@ -85,8 +88,10 @@ namespace ActiveDirectoryJanitor.Tests
                 else if (form.GetType().Name == "MessageBoxForm")
                 {
                     Messages.Add(Field<string>(form, "msgbox_text"));
-                    Button[] buttons = Field<Button[]>(form, "buttons");
-                    form.DialogResult = answers.Count > 0 ? answers.Dequeue() : FirstButton(buttons);
+                    if (answers.Count > 0)
+                        form.DialogResult = answers.Dequeue();
+                    else
+                        Field<Button[]>(form, "buttons").First(b => b != null).PerformClick();
                 }
                 else if (form.Modal)
                 {
@@ -97,18 +102,36 @@ namespace ActiveDirectoryJanitor.Tests
             }
         }
 
-        private static DialogResult FirstButton(Button[] buttons)
-        {
-            foreach (Button b in buttons)
-                if (b != null)
-                    return b.DialogResult;
-            return DialogResult.OK;
-        }
-
         /// <summary>Clicks the menu item of that name in the left menu.</summary>
         public static void Menu(string itemName)
         {
             Click(Find<Control>(main, itemName));
+        }
+
+        /// <summary>
+        /// From the menu item (Scan computers or Scan users), adds the objects whose names start
+        /// with prefix by name and starts scanning; returns the scan panel once the summary that
+        /// ends the scan is shown to onSummary (which may read it) and closed.
+        /// </summary>
+        public static Panel3Scan Scan(string menuItem, string prefix, Action<ScanSummaryDialog> onSummary = null)
+        {
+            Menu(menuItem);
+            Panel2Pick pick = Field<Panel2Pick>(main, "_pnlPick");
+            if (!Find<Panel>(pick, "pnlName").Visible)
+                Click(Find<Control>(pick, "lnkName"));
+            Find<TextBox>(pick, "txtName").Text = prefix;
+            Click(Find<Button>(pick, "btnAddName"));
+            bool done = false;
+            OnDialog<ScanSummaryDialog>(dlg =>
+            {
+                if (onSummary != null)
+                    onSummary(dlg);
+                dlg.Close();
+                done = true;
+            });
+            Click(Find<Control>(pick, "lnkStart"));
+            WaitUntil(() => done);
+            return Field<Panel3Scan>(main, "_pnlScan");
         }
 
         /// <summary>Clicks a control through its own click path (a disabled link ignores it).</summary>
