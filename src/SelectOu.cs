@@ -11,6 +11,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		private OuBrowser ouBrowser;
 		private System.Windows.Forms.Button btnOk;
 		private System.Windows.Forms.Button btnCancel;
+		private ADContainer selectedContainer;
 
 		public SelectOu()
 		{
@@ -19,11 +20,17 @@ namespace EvleTra.ActiveDirectoryJanitor
 		}
 
 		/// <summary>
-		/// Null until a container is selected.
+		/// The browser's selection when OK was pressed, else null. It is kept because Mono's tree
+		/// drops its selection once the dialog closes.
 		/// </summary>
 		public ADContainer SelectedContainer
 		{
-			get { return ouBrowser.SelectedContainer; }
+			get { return selectedContainer; }
+		}
+
+		private void btnOk_Click(object sender, System.EventArgs e)
+		{
+			selectedContainer = ouBrowser.SelectedContainer;
 		}
 
 		private void ouBrowser_AfterSelect(object sender, TreeViewEventArgs e)
@@ -64,6 +71,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			this.btnOk.Size = new System.Drawing.Size(75, 23);
 			this.btnOk.TabIndex = 1;
 			this.btnOk.Text = "OK";
+			this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
 			// 
 			// btnCancel
 			// 

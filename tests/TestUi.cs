@@ -44,7 +44,10 @@ namespace ActiveDirectoryJanitor.Tests
                 Registry.CurrentUser.DeleteSubKeyTree("Software\\CaltafenSoft", false);
             }
             Program.CurrentScanOperation = null;
-            // Each start loads the trusted domains again, as in a new process.
+            // Each start reads the sample directory and loads the trusted domains again, as a new process does.
+            Type forest = typeof(System.DirectoryServices.DirectoryEntry).Assembly.GetType("System.DirectoryServices.Forest");
+            ((IList)forest.GetField("Roots").GetValue(null)).Clear();
+            forest.TypeInitializer.Invoke(null, null);
             DomainManager.Domains.RemoveRange(1, DomainManager.Domains.Count - 1);
             Messages.Clear();
             answers.Clear();
@@ -60,7 +63,7 @@ namespace ActiveDirectoryJanitor.Tests
             return main;
         }
 
-        /// <summary>The next message boxes get these answers; without one the default button is pressed.</summary>
+        /// <summary>The next message boxes get these answers; without one the first button is pressed.</summary>
         public static void Answer(params DialogResult[] results)
         {
             foreach (DialogResult r in results)
