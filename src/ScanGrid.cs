@@ -207,9 +207,10 @@ namespace EvleTra.ActiveDirectoryJanitor {
                     Columns.Add(new ScanPropertyColumn(property));
                 }
             }
-            // Handlers are added again on every call. Calling this method repeatedly stacks
-            // duplicate MouseUp, MouseEnter and MouseLeave subscriptions.
+            // Handlers are added again on every call. MouseUp is removed first, so a right click
+            // opens the menu once; repeated MouseEnter and MouseLeave only set the same tip again.
             foreach (DataCell dataCell in DataRowTemplate.Cells) {
+                dataCell.MouseUp -= DataRowTemplate_MouseUp;
                 dataCell.MouseUp += DataRowTemplate_MouseUp;
             }
             if (FixedHeaderRows.Count > 0) {
