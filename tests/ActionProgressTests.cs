@@ -28,22 +28,13 @@ namespace ActiveDirectoryJanitor.Tests
         private void Scan()
         {
             main = TestUi.StartMain();
-            TestUi.Menu("Scan computers");
-            Panel2Pick pick = TestUi.Field<Panel2Pick>(main, "_pnlPick");
-            if (!TestUi.Find<Panel>(pick, "pnlName").Visible)
-                TestUi.Click(TestUi.Find<ImageLink>(pick, "lnkName"));
-            TestUi.Find<TextBox>(pick, "txtName").Text = "pc0";
-            TestUi.Click(TestUi.Find<Button>(pick, "btnAddName"));
-            TestUi.OnDialog<ScanSummaryDialog>(dlg =>
+            scan = TestUi.Scan("Scan computers", "pc0", dlg =>
             {
                 time = TestUi.Find<Label>(dlg, "lblTime").Text;
                 dcs = TestUi.Find<ListView>(dlg, "lstDcs").Items.Cast<ListViewItem>()
                     .Select(i => string.Join(" ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToList();
                 TestUi.Click(TestUi.Find<Button>(dlg, "btnOk"));
             });
-            TestUi.Click(TestUi.Find<ImageLink>(pick, "lnkStart"));
-            TestUi.WaitUntil(() => dcs != null);
-            scan = TestUi.Field<Panel3Scan>(main, "_pnlScan");
             grid = TestUi.Field<ScanGrid>(scan, "grid");
         }
 

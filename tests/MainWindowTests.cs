@@ -118,10 +118,7 @@ namespace ActiveDirectoryJanitor.Tests
         {
             FormMain main = TestUi.StartMain();
             TestUi.Menu("Scan computers");
-            Panel2Pick pick = TestUi.Field<Panel2Pick>(main, "_pnlPick");
-            TestUi.Click(TestUi.Find<Control>(pick, "lnkName"));
-            TestUi.Find<TextBox>(pick, "txtName").Text = "pc01";
-            TestUi.Click(TestUi.Find<Button>(pick, "btnAddName"));
+            Panel2Pick pick = TestUi.Pick("pc01");
             TestUi.Click(TestUi.Find<Control>(pick, "lnkNext"));
             CheckedListBox ad = TestUi.Find<CheckedListBox>(main, "chkBoxAD");
             int os = ad.Items.Cast<ScanProperty>().ToList().FindIndex(p => p.Name == "OsVersion");

@@ -29,14 +29,6 @@ namespace ActiveDirectoryJanitor.Tests
             return pick.SelectedComputers.Select(o => o.Name).OrderBy(n => n).ToArray();
         }
 
-        private void AddByName(string name)
-        {
-            if (!Get<Panel>("pnlName").Visible)
-                TestUi.Click(Get<ImageLink>("lnkName"));
-            Get<TextBox>("txtName").Text = name;
-            TestUi.Click(Get<Button>("btnAddName"));
-        }
-
         /// <summary>Expands the tree until the node with that text shows, and selects it.</summary>
         private static void SelectNode(TreeView tree, string text)
         {
@@ -82,10 +74,10 @@ namespace ActiveDirectoryJanitor.Tests
         public void AddByNameAddsThoseStartingSoAndSaysWhenNothingMatched()
         {
             Open();
-            AddByName("pc");
+            TestUi.Pick("pc");
             Assert.Equal(new[] { "PC01", "PC02", "PC03", "PC04", "PC05", "PC06" }, Names());
             Assert.Empty(TestUi.Messages);
-            AddByName("nosuch");
+            TestUi.Pick("nosuch");
             Assert.Equal(6, Names().Length);
             Assert.Equal(new[] { "No new computers were added." }, TestUi.Messages);
         }
@@ -110,7 +102,7 @@ namespace ActiveDirectoryJanitor.Tests
         public void RemoveTakesTheSelectedItemsOut()
         {
             Open();
-            AddByName("pc0");
+            TestUi.Pick("pc0");
             ListView list = Get<ListView>("lsvSelected");
             list.Items[0].Selected = list.Items[1].Selected = true;
             TestUi.Click(Get<Button>("btnRemove"));
@@ -126,8 +118,8 @@ namespace ActiveDirectoryJanitor.Tests
         public void StartScanningShowsExactlyTheseObjectsInTheScanPanel()
         {
             Open();
-            AddByName("pc06");
-            AddByName("pc05");
+            TestUi.Pick("pc06");
+            TestUi.Pick("pc05");
             TestUi.Click(Get<ImageLink>("lnkStart"));
             Panel3Scan scan = TestUi.Field<Panel3Scan>(main, "_pnlScan");
             Assert.Same(scan, TestUi.Field<ChildPanel>(main, "_selectedPanel"));
@@ -141,11 +133,11 @@ namespace ActiveDirectoryJanitor.Tests
         public void ScanUsersClearsTheListAndShowsUsers()
         {
             Open();
-            AddByName("pc");
+            TestUi.Pick("pc");
             TestUi.Menu("Scan users");
             Assert.Empty(Names());
             Assert.Equal("Select user accounts to scan", Get<Label>("lblCaption").Text);
-            AddByName("dora");
+            TestUi.Pick("dora");
             Assert.Equal(new[] { "Dora Dahl" }, Names());
         }
 

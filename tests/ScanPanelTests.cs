@@ -144,11 +144,7 @@ namespace ActiveDirectoryJanitor.Tests
             FormMain main = TestUi.StartMain();
             SettingsManager.ThreadCount = 1;
             TestUi.Menu("Scan computers");
-            Panel2Pick pick = TestUi.Field<Panel2Pick>(main, "_pnlPick");
-            if (!TestUi.Find<Panel>(pick, "pnlName").Visible)
-                TestUi.Click(TestUi.Find<ImageLink>(pick, "lnkName"));
-            TestUi.Find<TextBox>(pick, "txtName").Text = "pc0";
-            TestUi.Click(TestUi.Find<Button>(pick, "btnAddName"));
+            Panel2Pick pick = TestUi.Pick("pc0");
             TestUi.OnDialog<ScanSummaryDialog>(dlg => { onSummary(); dlg.Close(); });
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(TestUi.Find<ImageLink>(pick, "lnkStart"), new object[] { EventArgs.Empty });

@@ -47,14 +47,6 @@ namespace ActiveDirectoryJanitor.Tests
             Read(TestUi.Field<Panel3Scan>(main, "_pnlScan"));
         }
 
-        private static void AddByName(Panel2Pick pick, string name)
-        {
-            if (!TestUi.Find<Panel>(pick, "pnlName").Visible)
-                TestUi.Click(TestUi.Find<ImageLink>(pick, "lnkName"));
-            TestUi.Find<TextBox>(pick, "txtName").Text = name;
-            TestUi.Click(TestUi.Find<Button>(pick, "btnAddName"));
-        }
-
         private static void AssertNear(DateTime expected, object actual)
         {
             Assert.InRange((DateTime)actual, expected.AddMinutes(-30), expected.AddMinutes(30));
@@ -164,7 +156,7 @@ namespace ActiveDirectoryJanitor.Tests
                 TestUi.Find<TextBox>(main, "txtInventoryServer").Text = "localhost";
                 TestUi.Click(TestUi.Find<Button>(main, "btnApply"));
                 TestUi.Menu("Scan computers");
-                ScanWith(pick => AddByName(pick, "pc0"), "InventoryLastHeartBeat");
+                ScanWith(pick => TestUi.Pick("pc0"), "InventoryLastHeartBeat");
                 Assert.Equal(new DateTime(2026, 12, 1, 8, 30, 0), V("PC01", "InventoryLastHeartBeat"));
                 Assert.Equal(DateTime.MinValue, V("PC02", "InventoryLastHeartBeat"));
                 Assert.Equal("Done", V("PC02", "State"));

@@ -137,11 +137,7 @@ namespace ActiveDirectoryJanitor.Tests
 
         private void ScanByName(string name)
         {
-            Panel2Pick pick = TestUi.Field<Panel2Pick>(main, "_pnlPick");
-            if (!TestUi.Find<Panel>(pick, "pnlName").Visible)
-                TestUi.Click(TestUi.Find<ImageLink>(pick, "lnkName"));
-            TestUi.Find<TextBox>(pick, "txtName").Text = name;
-            TestUi.Click(TestUi.Find<Button>(pick, "btnAddName"));
+            Panel2Pick pick = TestUi.Pick(name);
             TestUi.Click(TestUi.Find<ImageLink>(pick, "lnkStart"));
         }
     }

@@ -111,6 +111,17 @@ namespace ActiveDirectoryJanitor.Tests
             Click(Find<Control>(main, itemName));
         }
 
+        /// <summary>On the pick panel, adds the objects whose names start with prefix by name.</summary>
+        public static Panel2Pick Pick(string prefix)
+        {
+            Panel2Pick pick = Field<Panel2Pick>(main, "_pnlPick");
+            if (!Find<Panel>(pick, "pnlName").Visible)
+                Click(Find<Control>(pick, "lnkName"));
+            Find<TextBox>(pick, "txtName").Text = prefix;
+            Click(Find<Button>(pick, "btnAddName"));
+            return pick;
+        }
+
         /// <summary>
         /// From the menu item (Scan computers or Scan users), adds the objects whose names start
         /// with prefix by name and starts scanning; returns the scan panel once the summary that
@@ -119,11 +130,7 @@ namespace ActiveDirectoryJanitor.Tests
         public static Panel3Scan Scan(string menuItem, string prefix, Action<ScanSummaryDialog> onSummary = null)
         {
             Menu(menuItem);
-            Panel2Pick pick = Field<Panel2Pick>(main, "_pnlPick");
-            if (!Find<Panel>(pick, "pnlName").Visible)
-                Click(Find<Control>(pick, "lnkName"));
-            Find<TextBox>(pick, "txtName").Text = prefix;
-            Click(Find<Button>(pick, "btnAddName"));
+            Panel2Pick pick = Pick(prefix);
             bool done = false;
             OnDialog<ScanSummaryDialog>(dlg =>
             {
