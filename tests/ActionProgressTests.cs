@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using EvleTra.ActiveDirectoryJanitor;
 using SpecopsSoft.Gui;
@@ -12,8 +11,7 @@ namespace ActiveDirectoryJanitor.Tests
 {
     /// <summary>
     /// The scan summary, and the four actions run from their progress form on rows of a real scan.
-    /// The actions sit behind the licence check, so these begin at the action's own confirmation
-    /// (Move's destination is set as its container dialog would).
+    /// The actions sit behind the licence check, so these begin at the action's own confirmation.
     /// </summary>
     public class ActionProgressTests
     {
@@ -48,14 +46,16 @@ namespace ActiveDirectoryJanitor.Tests
             foreach (ScanObjectRow row in grid.DataRows)
                 row.Checked = names.Contains(row.ScanObject.Name);
             Entry("CN=" + failing + Ws).DeleteTree();
-            if (action is MoveAction)
-                typeof(MoveAction).GetField("destination", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(action, Entry("CN=Computers,DC=corp,DC=example"));
-            else
+            // Move first asks for its destination container.
+            TestUi.OnDialog<SelectOu>(ou =>
             {
-                TestUi.Answer(DialogResult.Yes);
-                Assert.True(action.Initialize(main));
-            }
+                TreeView tree = TestUi.Find<TreeView>(ou, "treAd");
+                tree.Nodes[0].Expand();
+                tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Computers");
+                TestUi.Click(TestUi.Find<Button>(ou, "btnOk"));
+            });
+            TestUi.Answer(DialogResult.Yes);
+            Assert.True(action.Initialize(main));
 
             FormComputerProgress dlg = new FormComputerProgress();
             List<string> shown = new List<string>();
