@@ -35,6 +35,20 @@ namespace ActiveDirectoryJanitor.Tests
         }
 
         [Fact]
+        public void WelcomeLinksOpenThePickPanelForComputersOrUsers()
+        {
+            FormMain main = TestUi.StartMain();
+            Panel1Welcome welcome = TestUi.Find<Panel1Welcome>(main);
+            TestUi.Click(TestUi.Find<Control>(welcome, "imageLink1"));
+            Assert.True(TestUi.Find<Panel2Pick>(main).Visible);
+            Assert.IsType<ComputerScanOperation>(Program.CurrentScanOperation);
+            TestUi.Menu("Welcome");
+            TestUi.Click(TestUi.Find<Control>(welcome, "imageLink2"));
+            Assert.True(TestUi.Find<Panel2Pick>(main).Visible);
+            Assert.IsType<UserScanOperation>(Program.CurrentScanOperation);
+        }
+
+        [Fact]
         public void AboutShowsTheVersionAndUnregistered()
         {
             FormMain main = TestUi.StartMain();
