@@ -103,7 +103,18 @@ namespace ActiveDirectoryJanitor.Tests
         public void UsersShowAdminRiskGroupsLockoutAndPasswordState()
         {
             main = TestUi.StartMain();
-            Read(TestUi.Scan("Scan users", ""));
+            TestUi.Menu("Scan users");
+            ScanWith(pick =>
+            {
+                // Gus Gold of the second domain, through the domain box, then all users of the first.
+                ComboBox domains = TestUi.Find<ComboBox>(pick, "cboDomain");
+                object first = domains.SelectedItem;
+                domains.SelectedItem = domains.Items.Cast<AdjDomain>().Single(d => d.Name == "emea.corp.example");
+                TestUi.Pick("gus");
+                domains.SelectedItem = first;
+                TestUi.Pick("");
+            });
+            Assert.Equal(@"EMEA\Domain Users, ", V("Gus Gold", "Groups"));
             Assert.Equal(true, V("Ann Lee", "IsAdmin"));
             Assert.Equal(false, V("Frank Falk", "IsAdmin"));
             // 50 admin + 30 never expires + 180 of 365 days' 20.

@@ -25,25 +25,19 @@ namespace SpecopsSoft.Security
 			return new SecurityIdentifier(sid, 0).Value;
 		}
 
-		/// <summary>DOMAIN\sAMAccountName of the object in the computer's domain with that objectSid; throws when there is none.</summary>
+		/// <summary>FLATNAME\sAMAccountName of the object with that objectSid in any domain of the forest; throws when there is none.</summary>
 		public static string GetAccountNameFromSid(byte[] sid)
 		{
 			string sidString = ConvertSidToString(sid);
-			using (DirectorySearcher searcher = new DirectorySearcher("(objectSid=" + sidString + ")"))
-			{
-				SearchResult result = searcher.FindOne();
-				if (result == null)
-					throw new KeyNotFoundException(sidString);
-				using (DirectoryEntry entry = result.GetDirectoryEntry())
+			foreach (var partition in Domain.Partitions())
+				using (DirectorySearcher searcher = new DirectorySearcher("(objectSid=" + sidString + ")") { SearchRoot = new DirectoryEntry("LDAP://" + partition.Dn) })
 				{
-					// The domain's flat name is the first label of its DNS name: DC=corp,DC=example gives CORP.
-					string path = entry.Path;
-					int dc = path.ToUpperInvariant().IndexOf("DC=");
-					int end = path.IndexOf(',', dc);
-					string domain = path.Substring(dc + 3, (end < 0 ? path.Length : end) - dc - 3).ToUpperInvariant();
-					return domain + "\\" + entry.Properties["sAMAccountName"][0];
+					SearchResult result = searcher.FindOne();
+					if (result != null)
+						using (DirectoryEntry entry = result.GetDirectoryEntry())
+							return partition.NetBios + "\\" + entry.Properties["sAMAccountName"][0];
 				}
-			}
+			throw new KeyNotFoundException(sidString);
 		}
 	}
 }
