@@ -736,13 +736,9 @@ namespace EvleTra.ActiveDirectoryJanitor
         public static int GetDomainFunctionalityLevel(string domain)
         {
             string domainDN = GetDomainDn(domain);
-            DirectoryEntry entry = new DirectoryEntry("LDAP://" + domainDN);
-
-            // Unboxing throws if the attribute is absent, since Value is then null.
-            int dfl = (int)entry.Properties["msDS-Behavior-Version"].Value;
-            entry.Dispose();
-
-            return dfl;
+            using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + domainDN))
+                // Unboxing throws if the attribute is absent, since Value is then null.
+                return (int)entry.Properties["msDS-Behavior-Version"].Value;
         }
 
         public static string GetDomainDn(string domain)
@@ -782,7 +778,7 @@ namespace EvleTra.ActiveDirectoryJanitor
         {
             DirectoryEntry result = null;
 
-            DirectorySearcher ds = new DirectorySearcher(domainDn);
+            DirectorySearcher ds = new DirectorySearcher(new DirectoryEntry("LDAP://" + domainDn));
             // The first user or group whose sAMAccountName matches exactly. Escaping happens here
             // and not in the callers.
             ds.Filter = string.Format("(&(|(objectCategory=user)(objectCategory=group))(sAMAccountName={0}))", EscapeLdapFilterValue(name));

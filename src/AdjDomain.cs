@@ -49,6 +49,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                             ActiveDirectoryManager.ConvertAdLargeIntPropertyToLong(entry.Properties["lockoutDuration"]);
                         lockOutDuration = lockoutDurationTime == null ? TimeSpan.Zero : new TimeSpan((long)lockoutDurationTime);
                     }
+                    entry.Dispose();
                     lockOutDurationLoaded = true;
                 }
                 return lockOutDuration;

@@ -213,8 +213,9 @@ namespace EvleTra.ActiveDirectoryJanitor
                         foreach (IPAddress ipAddress in hostEntry.AddressList)
                             try
                             {
-                                var pingSender = new System.Net.NetworkInformation.Ping();
-                                var reply = pingSender.Send(ipAddress);
+                                System.Net.NetworkInformation.PingReply reply;
+                                using (var pingSender = new System.Net.NetworkInformation.Ping())
+                                    reply = pingSender.Send(ipAddress);
                                 if (reply != null)
                                 {
                                     if (reply.Status != System.Net.NetworkInformation.IPStatus.Success)
@@ -412,7 +413,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                     {
                         if (!string.IsNullOrEmpty(DNSHostName))
                         {
-                            RegistryKey localMachine = null;
+                            RegistryKey localMachine = null, parameters = null;
                             try
                             {
                                 // Reads the remote machine's registry, which needs that machine
@@ -421,11 +422,10 @@ namespace EvleTra.ActiveDirectoryJanitor
                                 localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, DNSHostName);
                                 if (localMachine != null)
                                 {
-                                    // Reassigns the same variable, so the base key handle is not
-                                    // closed in finally; only the subkey is.
-                                    localMachine = localMachine.OpenSubKey("Software\\Microsoft\\MSMQ\\Parameters\\MachineCache");
-                                    if (localMachine != null)
-                                        ret = localMachine.GetValue("MQISServer", "No values found").ToString();
+                                    // The subkey and the base key are both closed in finally.
+                                    parameters = localMachine.OpenSubKey("Software\\Microsoft\\MSMQ\\Parameters\\MachineCache");
+                                    if (parameters != null)
+                                        ret = parameters.GetValue("MQISServer", "No values found").ToString();
                                 }
                             }
                             catch (System.Security.SecurityException)
@@ -434,6 +434,8 @@ namespace EvleTra.ActiveDirectoryJanitor
                             }
                             finally
                             {
+                                if (parameters != null)
+                                    parameters.Close();
                                 if (localMachine != null)
                                     localMachine.Close();
                             }
@@ -517,6 +519,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         {
                             distributedErrorLogonCount = string.Format("DC Error {0} \"{1}\")", singleName, ex.Message);
                         }
+                        remoteEntry.Dispose();
                     }
                 }
                 catch (System.Runtime.InteropServices.COMException ex)
@@ -547,7 +550,7 @@ namespace EvleTra.ActiveDirectoryJanitor
             {
                 if (string.IsNullOrEmpty(distributedErrorLogonCount))
                     logonCount = totalLogonCount;
-                if (string.IsNullOrEmpty(distributedErrorLogonCount))
+                if (string.IsNullOrEmpty(distributedErrorLastLogon))
                 {
                     lastLogonServer = maxLastLogonServer;
                     lastLogon = ConvertLongToDateTime(maxLastLogonTime);

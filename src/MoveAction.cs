@@ -41,10 +41,9 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public override void Invoke(ScanObjectRow row)
 		{
-			var entry = new DirectoryEntry(row.ScanObject.LdapPath);
-			// Relies on Initialize having returned true; otherwise destination is still null.
-			entry.MoveTo(destination);
-			entry.Dispose();
+			using (var entry = new DirectoryEntry(row.ScanObject.LdapPath))
+				// Relies on Initialize having returned true; otherwise destination is still null.
+				entry.MoveTo(destination);
 		}
 	}
 }

@@ -177,7 +177,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		}
 
 		/// <summary>
-		/// Called on the worker thread that resolved the last name.
+		/// Called on the UI thread after the last name's result.
 		/// </summary>
 		private void ImportCompleted()
 		{

@@ -229,6 +229,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			var dlg = new ScanSummaryDialog(scanManager.ScanTime);
 			Tracer.Log("Display ScanSummaryDialog");
 			dlg.ShowDialog(this);
+			dlg.Dispose();
 			Tracer.LogExit();
 		}
 
@@ -259,11 +260,12 @@ namespace EvleTra.ActiveDirectoryJanitor
 			if (dlgSave.ShowDialog(this) == DialogResult.OK)
 			{
 				Cursor = Cursors.WaitCursor;
-				// Deleting first makes the append-mode writer start from an empty file.
-				File.Delete(dlgSave.FileName);
-				var tw = new StreamWriter(dlgSave.FileName, true, Encoding.Unicode);
+				StreamWriter tw = null;
 				try
 				{
+					// Deleting first makes the append-mode writer start from an empty file.
+					File.Delete(dlgSave.FileName);
+					tw = new StreamWriter(dlgSave.FileName, true, Encoding.Unicode);
 					var sb = new StringBuilder();
 					foreach (Xceed.Grid.Column col in grid.Columns)
 					{
@@ -305,7 +307,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 				{
 					// The writer is closed even after an error, so whatever was written is flushed
 					// and the cursor is restored.
-					tw.Close();
+					if (tw != null)
+						tw.Close();
 					Cursor = Cursors.Default;
 				}
 			}

@@ -76,7 +76,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                     var guid = DirectoryEntry.Guid;
                     // The GUID goes through FixSqlString before being embedded in the SQL text.
                     var sql = string.Format("SELECT LastHeartBeat FROM soPrincipal WHERE Guid = {0}", SqlHelper.FixSqlString(guid.ToString(), true));
-                    var hbval = (DateTime?)SqlHelper.ExecuteScalar(connStr, CommandType.Text, sql);
+                    var hbval = SqlHelper.ExecuteScalar(connStr, CommandType.Text, sql) as DateTime?;
                     if (hbval.HasValue)
                         return hbval.Value;
                 }
@@ -309,7 +309,8 @@ namespace EvleTra.ActiveDirectoryJanitor
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    DeleteSelfAndDescendants(entry, entry.Parent);
+                    using (var parent = entry.Parent)
+                        DeleteSelfAndDescendants(entry, parent);
                 }
             }
             Tracer.LogExit();
@@ -331,12 +332,13 @@ namespace EvleTra.ActiveDirectoryJanitor
         /// <param name="ldapPath">LDAPPath</param>
         public static void DisbleAccount(string ldapPath)
         {
-            var dirEntry = new DirectoryEntry(ldapPath);
-            var flags = (int)dirEntry.Properties["userAccountControl"].Value;
-            // Only the disable bit changes; the other flags are kept.
-            dirEntry.Properties["userAccountControl"].Value = flags | AccountBits_AccountDisabled;
-            dirEntry.CommitChanges();
-            dirEntry.Dispose();
+            using (var dirEntry = new DirectoryEntry(ldapPath))
+            {
+                var flags = (int)dirEntry.Properties["userAccountControl"].Value;
+                // Only the disable bit changes; the other flags are kept.
+                dirEntry.Properties["userAccountControl"].Value = flags | AccountBits_AccountDisabled;
+                dirEntry.CommitChanges();
+            }
         }
 
         /// <summary>
@@ -345,12 +347,13 @@ namespace EvleTra.ActiveDirectoryJanitor
         /// <param name="ldapPath">LDAPPath</param>
         public static void EnableAccount(string ldapPath)
         {
-            var dirEntry = new DirectoryEntry(ldapPath);
-            var flags = (int)dirEntry.Properties["userAccountControl"].Value;
-            // Clears only the disable bit.
-            dirEntry.Properties["userAccountControl"].Value = flags & ~AccountBits_AccountDisabled;
-            dirEntry.CommitChanges();
-            dirEntry.Dispose();
+            using (var dirEntry = new DirectoryEntry(ldapPath))
+            {
+                var flags = (int)dirEntry.Properties["userAccountControl"].Value;
+                // Clears only the disable bit.
+                dirEntry.Properties["userAccountControl"].Value = flags & ~AccountBits_AccountDisabled;
+                dirEntry.CommitChanges();
+            }
         }
     }
 }

@@ -93,6 +93,8 @@ namespace EvleTra.ActiveDirectoryJanitor {
                 // Forces a collection every 1000 completed objects to limit memory growth on large
                 // scans.
                 collectNeeded = computerCountSinceLastGcCollect == 1000;
+                if (collectNeeded)
+                    computerCountSinceLastGcCollect = 0;
                 onComputerCompletedForm(row);
             }
             Tracer.Log(
@@ -108,7 +110,6 @@ namespace EvleTra.ActiveDirectoryJanitor {
             }
             if (collectNeeded) {
                 Tracer.Log("Performing GC.Collect()");
-                computerCountSinceLastGcCollect = 0;
                 GC.Collect();
             }
         }
@@ -135,6 +136,7 @@ namespace EvleTra.ActiveDirectoryJanitor {
                 thread.Join();
             }
             IsScanning = false;
+            semaphore.close();
             ScanTime = DateTime.Now - scanStartTime;
             onScanCompletedForm();
         }
@@ -145,6 +147,17 @@ namespace EvleTra.ActiveDirectoryJanitor {
         }
 
         public void StartScanning() {
+            // After the first scan, the rows are rebuilt from their own objects so the
+            // previous results are cleared, here on the UI thread that owns the grid.
+            // AddComputersToList does nothing once IsScanning is true, so it must run before the
+            // scan thread sets that flag.
+            if (listNeedsToBeCleared) {
+                List<AdObjectName> list = new List<AdObjectName>();
+                foreach (ScanObjectRow dataRow in grid.DataRows) {
+                    list.Add(dataRow.ScanObject.AdObjectName);
+                }
+                AddComputersToList(list);
+            }
             scanThread = new Thread(InnerStartScanning);
             scanThread.Name = "Scanning";
             scanThread.Start();
@@ -152,16 +165,6 @@ namespace EvleTra.ActiveDirectoryJanitor {
         private void InnerStartScanning() {
             try {
                 scanStartTime = DateTime.Now;
-                // After the first scan, the rows are rebuilt from their own objects so the
-                // previous results are cleared. AddComputersToList does nothing once IsScanning is
-                // true, so it must run before that flag is set.
-                if (listNeedsToBeCleared) {
-                    List<AdObjectName> list = new List<AdObjectName>();
-                    foreach (ScanObjectRow dataRow in grid.DataRows) {
-                        list.Add(dataRow.ScanObject.AdObjectName);
-                    }
-                    AddComputersToList(list);
-                }
                 listNeedsToBeCleared = true;
                 foreach (AdjDomain domain in DomainManager.LoadedDomains) {
                     if (domain.DcsLoaded) {
@@ -197,6 +200,13 @@ namespace EvleTra.ActiveDirectoryJanitor {
                         scanObjectRow.ScanObject.Name;
                     scanObjectRow.WorkerThread = thread;
                     thread.Start();
+                }
+                // With no rows no worker completes, so the scan completes here.
+                if (computerCount == 0) {
+                    IsScanning = false;
+                    semaphore.close();
+                    ScanTime = DateTime.Now - scanStartTime;
+                    onScanCompletedForm();
                 }
             } catch (ThreadAbortException) {
             } catch (Exception ex) {

@@ -345,8 +345,8 @@ namespace EvleTra.ActiveDirectoryJanitor {
         /// <param name="progFileImport">The Progressbar for the file import</param>
         private void ObjectImported(AdObjectName obj, ListView lsvSelected, 
             OnFileImportCompleted onFileImportCompleted, ProgressBar progFileImport) {
-            // This is called on a worker thread. The ListView and ProgressBar are touched here
-            // directly, not through Invoke.
+            // Each worker posts this to the UI thread, so the ListView and ProgressBar are touched
+            // on the thread that owns them.
             SelectionIsDirty = true;
             // The lock keeps the duplicate check and the add to scanObjects atomic across workers,
             // so the same path is never added twice. A name that is found but already selected
@@ -558,7 +558,8 @@ namespace EvleTra.ActiveDirectoryJanitor {
                 } finally {
                     // This runs in finally so every name is counted exactly once. Otherwise the
                     // total would never be reached and the completion message would never show.
-                    onObjectImported(obj, lsvSelected, onFileImportCompleted, progFileImport);
+                    // It is posted to the UI thread, which owns the list and the progress bar.
+                    lsvSelected.BeginInvoke(onObjectImported, obj, lsvSelected, onFileImportCompleted, progFileImport);
                     semaphore.release();
                 }
 

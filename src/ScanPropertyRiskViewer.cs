@@ -57,6 +57,7 @@ namespace EvleTra.ActiveDirectoryJanitor {
                     }
                     e.Graphics.FillRectangles(brush, rects);
                 }
+                brush.Dispose();
             }
             return true;
         }

@@ -179,6 +179,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				{
 					_checkForUpdates = false;
 				}
+				key2.Close();
 			}
 		}
 		/// <summary>
@@ -204,6 +205,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				key2.SetValue("Logging", Logging ? "1" : "0");
 				key2.SetValue("CheckForUpdates", CheckForUpdates ? "1" : "0");
 				key2.SetValue("SpecopsInventoryDatabaseServerName", SpecopsInventoryDatabaseServerName);
+				key2.Close();
 			}
 		}
 	}

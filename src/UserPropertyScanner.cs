@@ -511,6 +511,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 					{
 						distributedErrorLogonCount = string.Format("DC Error {0} \"{1}\")", domainControllerName, ex.Message);
 					}
+					entry.Dispose();
 				}
 				catch (System.Runtime.InteropServices.COMException ex)
 				{

@@ -91,8 +91,17 @@ namespace ActiveDirectoryJanitor.Tests
             TestUi.Click(Get<ImageLink>("lnkFile"));
             Get<TextBox>("txtFile").Text = file;
             Get<CheckBox>("chkFirstLine").Checked = true;
-            TestUi.Click(Get<Button>("btnImport"));
-            TestUi.WaitUntil(() => Get<Panel>("pnlFile").Enabled);
+            // The lookups report on the UI thread that owns the list.
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                TestUi.Click(Get<Button>("btnImport"));
+                TestUi.WaitUntil(() => Get<Panel>("pnlFile").Enabled);
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
             Assert.Equal(new[] { "PC01", "PC02" }, Names());
             Assert.StartsWith("2 computers were added. 1 computer could not be added", TestUi.Messages.Single());
             Assert.True(Get<ImageLink>("lnkStart").LinkEnabled);

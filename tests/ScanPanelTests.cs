@@ -223,7 +223,7 @@ namespace ActiveDirectoryJanitor.Tests
                 Assert.Equal(3, lines.Length);
                 Assert.Equal("\"Name\"\t\"State\"\t\"Ping\"\t\"OU\"\t\"Logons\"\t\"IP address\"\t\"Last logon\"\t\"Last DC\"\t"
                     + "\"Disabled\"\t\"Created\"\t\"Description\"\t\"Operating System\"\t\"Service Pack\"", lines[0]);
-                Assert.StartsWith("\"PC01\"\t\"Done\"\t\"0 ms\"\t\"corp.example, Workstations\"\t\"165\"\t\"127.0.0.1\"\t", lines[1]);
+                Assert.Matches("^\"PC01\"\t\"Done\"\t\"\\d+ ms\"\t\"corp.example, Workstations\"\t\"165\"\t\"127.0.0.1\"\t", lines[1]);
                 string[] pc05 = lines[2].Split('\t');
                 Assert.Equal(13, pc05.Length);
                 // Zero logons, no last logon and not disabled export empty.
@@ -234,6 +234,13 @@ namespace ActiveDirectoryJanitor.Tests
             {
                 File.Delete(file);
             }
+
+            // To a folder that takes no new files: the error is shown and the cursor comes back.
+            file = "/proc/adj-export.txt";
+            typeof(TestUi).GetMethod("OnDialog").MakeGenericMethod(formType).Invoke(null, new object[] { accept });
+            Tool<Tool>("toolExport").PerformClick();
+            Assert.Contains(file, TestUi.Messages.Last());
+            Assert.Equal(Cursors.Default, panel.Cursor);
         }
 
         [Fact]

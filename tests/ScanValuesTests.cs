@@ -56,6 +56,10 @@ namespace ActiveDirectoryJanitor.Tests
         public void WorkstationsShowDirectoryControllerNetworkAndMsmqValues()
         {
             main = TestUi.StartMain();
+            // dc2 holds a logonCount for PC04 that is no number.
+            DirectoryEntry pc04 = new DirectoryEntry("LDAP://CN=PC04,OU=Laptops,OU=Workstations,DC=corp,DC=example");
+            pc04.Properties["logonCount.dc2"].Value = "unreadable";
+            pc04.CommitChanges();
             TestUi.Menu("Scan computers");
             ScanWith(pick =>
             {
@@ -84,6 +88,10 @@ namespace ActiveDirectoryJanitor.Tests
             AssertNear(DateTime.UtcNow.AddDays(-35), V("PC02", "LastLogon"));
             Assert.Equal("dc2.corp.example", V("PC02", "LastLogonServer"));
             Assert.Equal(18, V("PC02", "LogonCount"));
+            // Only the sum fails there; the newer lastLogon and its controller still show.
+            Assert.StartsWith("DC Error dc2.corp.example", (string)V("PC04", "State"));
+            AssertNear(DateTime.UtcNow.AddDays(-5), V("PC04", "LastLogon"));
+            Assert.Equal("dc1.corp.example", V("PC04", "LastLogonServer"));
 
             Assert.Contains("127.0.0.1", (string)V("PC01", "DNSIPAdresses"));
             Assert.Matches(@"^\d+ ms$", (string)V("PC01", "Ping"));
@@ -155,6 +163,20 @@ namespace ActiveDirectoryJanitor.Tests
             Read(scan);
             Assert.Equal(true, V("PC05", "AccountDisabled"));
             Assert.Equal(4098, new DirectoryEntry("LDAP://CN=PC05,OU=Laptops,OU=Workstations,DC=corp,DC=example").Properties["userAccountControl"].Value);
+
+            // Deleting the only row leaves the list empty; scanning it completes at once.
+            DeleteAction delete = new DeleteAction();
+            TestUi.Answer(DialogResult.Yes);
+            Assert.True(delete.Initialize(main));
+            progress = new FormComputerProgress();
+            progress.Show(main, rows.Values.ToList(), delete);
+            TestUi.Click(TestUi.Find<Button>(progress, "btnClose"));
+            done = false;
+            TestUi.OnDialog<ScanSummaryDialog>(dlg => { dlg.Close(); done = true; });
+            TestUi.Field<Tool>(scan, "toolScan").PerformClick();
+            TestUi.WaitUntil(() => done);
+            Assert.False(scan.IsScanning);
+            Assert.Equal("Start &Scanning", TestUi.Field<Tool>(scan, "toolScan").Text);
         }
 
         [Fact]
@@ -171,6 +193,9 @@ namespace ActiveDirectoryJanitor.Tests
                 Assert.Equal(new DateTime(2026, 12, 1, 8, 30, 0), V("PC01", "InventoryLastHeartBeat"));
                 Assert.Equal(DateTime.MinValue, V("PC02", "InventoryLastHeartBeat"));
                 Assert.Equal("Done", V("PC02", "State"));
+                // A row whose LastHeartBeat is NULL reads as no heartbeat too.
+                Assert.Equal(DateTime.MinValue, V("PC05", "InventoryLastHeartBeat"));
+                Assert.Equal("Done", V("PC05", "State"));
 
                 TestUi.Menu("Settings");
                 TestUi.Find<TextBox>(main, "txtInventoryServer").Text = "";

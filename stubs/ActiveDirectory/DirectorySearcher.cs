@@ -13,6 +13,7 @@ namespace System.DirectoryServices
     {
         public DirectorySearcher() { }
         public DirectorySearcher(string filter) { Filter = filter; }
+        public DirectorySearcher(DirectoryEntry searchRoot) { SearchRoot = searchRoot; }
 
         public string Filter { get; set; } = "(objectClass=*)";
         public StringCollection PropertiesToLoad { get; } = new StringCollection();

@@ -18,7 +18,8 @@ namespace SpecopsSoft.Data
 
 		/// <summary>
 		/// Runs the SQL on the PostgreSQL server and database that a SQL Server connection string
-		/// names (Data Source, Initial Catalog); returns the first column of the first row, or null.
+		/// names (Data Source, Initial Catalog); returns the first column of the first row (DBNull.Value
+		/// for NULL), or null when there is no row.
 		/// Integrated Security signs in as PGUSER (else the current user) with PGPASSWORD, if set.
 		/// </summary>
 		public static object ExecuteScalar(string connectionString, CommandType commandType, string sql)
@@ -35,8 +36,7 @@ namespace SpecopsSoft.Data
 			{
 				command.CommandType = commandType;
 				connection.Open();
-				object result = command.ExecuteScalar();
-				return result == DBNull.Value ? null : result;
+				return command.ExecuteScalar();
 			}
 		}
 
