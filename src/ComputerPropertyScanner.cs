@@ -56,7 +56,6 @@ namespace EvleTra.ActiveDirectoryJanitor
         {
             get
             {
-                string answer;
                 var ret = new StringBuilder();
                 var hostName = DNSHostName;
                 if (!string.IsNullOrEmpty(hostName))
@@ -75,8 +74,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         ret.Append("Not in DNS");
                     }
                 }
-                answer = ret.ToString();
-                return answer;
+                return ret.ToString();
             }
         }
 
@@ -466,7 +464,7 @@ namespace EvleTra.ActiveDirectoryJanitor
             distributedError = "";
             foreach (var domainController in Domain.ActiveDomainControllers)
             {
-                var singleName = domainController.Name;
+                var domainControllerName = domainController.Name;
                 var success = true;
                 try
                 {
@@ -475,21 +473,21 @@ namespace EvleTra.ActiveDirectoryJanitor
                     {
                         // Puts the controller name into the path so the bind goes to that specific
                         // server.
-                        remoteEntry = OpenObjectInAd("LDAP://" + singleName + "/" + DirectoryEntry.Path.Replace("LDAP://", ""));
+                        remoteEntry = OpenObjectInAd("LDAP://" + domainControllerName + "/" + DirectoryEntry.Path.Replace("LDAP://", ""));
                     }
                     catch (System.Runtime.InteropServices.COMException ex)
                     {
                         success = false;
                         // -2147016646 is 0x8007203A, server not operational.
                         if (ex.ErrorCode == -2147016646)
-                            distributedError = string.Format("DC {0} not responding, distributed values not displayed", singleName);
+                            distributedError = string.Format("DC {0} not responding, distributed values not displayed", domainControllerName);
                         else
-                            distributedError = string.Format("DC {0} Error, distributed values not displayed. \"{1}\"", singleName, ex.Message);
+                            distributedError = string.Format("DC {0} Error, distributed values not displayed. \"{1}\"", domainControllerName, ex.Message);
                     }
                     catch (Exception ex)
                     {
                         success = false;
-                        distributedError = string.Format("DC {0} Error, distributed values not displayed. \"{1}\"", singleName, ex.Message);
+                        distributedError = string.Format("DC {0} Error, distributed values not displayed. \"{1}\"", domainControllerName, ex.Message);
                     }
 
                     if (success)
@@ -501,14 +499,14 @@ namespace EvleTra.ActiveDirectoryJanitor
                                 // A null converted value compares false and is skipped.
                                 if (maxLastLogonTime < ActiveDirectoryManager.ConvertAdLargeIntPropertyToLong(remoteEntry.Properties["lastLogon"]))
                                 {
-                                    maxLastLogonServer = singleName;
+                                    maxLastLogonServer = domainControllerName;
                                     maxLastLogonTime = ActiveDirectoryManager.ConvertAdLargeIntPropertyToLong(remoteEntry.Properties["lastLogon"]).Value;
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
-                            distributedErrorLastLogon = string.Format("DC Error {0} \"{1}\")", singleName, ex.Message);
+                            distributedErrorLastLogon = string.Format("DC Error {0} \"{1}\")", domainControllerName, ex.Message);
                         }
                         try
                         {
@@ -517,7 +515,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         }
                         catch (Exception ex)
                         {
-                            distributedErrorLogonCount = string.Format("DC Error {0} \"{1}\")", singleName, ex.Message);
+                            distributedErrorLogonCount = string.Format("DC Error {0} \"{1}\")", domainControllerName, ex.Message);
                         }
                         remoteEntry.Dispose();
                     }
@@ -526,14 +524,14 @@ namespace EvleTra.ActiveDirectoryJanitor
                 {
                     success = false;
                     if (ex.ErrorCode == -2147016646)
-                        distributedError = string.Format("UNKNOWN (DC {0} not responding)", singleName);
+                        distributedError = string.Format("UNKNOWN (DC {0} not responding)", domainControllerName);
                     else
-                        distributedError = string.Format("DC Error {0} \"{1}\")", singleName, ex.Message);
+                        distributedError = string.Format("DC Error {0} \"{1}\")", domainControllerName, ex.Message);
                 }
                 catch (Exception ex)
                 {
                     success = false;
-                    distributedError = string.Format("DC Error {0} \"{1}\")", singleName, ex.Message);
+                    distributedError = string.Format("DC Error {0} \"{1}\")", domainControllerName, ex.Message);
                 }
                 finally
                 {

@@ -17,7 +17,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		/// </summary>
 		public override bool Initialize(IWin32Window owner)
 		{
-			var button2 = MessageBox.Show(
+			var result = MessageBox.Show(
 				owner,
 				"You are about to delete the selected accounts from Active Directory. This action cannot be undone. Do you want to proceed?",
 				"Delete Accounts",
@@ -25,7 +25,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				MessageBoxIcon.Exclamation,
 				MessageBoxDefaultButton.Button2
 			);
-			return (button2 == DialogResult.Yes);
+			return (result == DialogResult.Yes);
 		}
 
 		public override void Invoke(ScanObjectRow row)

@@ -23,7 +23,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public override void Invoke(ScanObjectRow row)
 		{
-			PropertyScannerBase.DisbleAccount(row.ScanObject.LdapPath);
+			PropertyScannerBase.DisableAccount(row.ScanObject.LdapPath);
 			// Set after the commit, so a failed disable leaves the cell unchanged.
 			row.Cells["AccountDisabled"].Value = true;
 		}

@@ -209,25 +209,24 @@ namespace EvleTra.ActiveDirectoryJanitor
             get
             {
                 // Cast assumes the attribute is present; an absent value makes the cast throw.
-                var flentry = (int)DirectoryEntry.Properties["userAccountControl"].Value;
-                var fbentry = flentry & AccountBits_AccountDisabled;
-                return fbentry == AccountBits_AccountDisabled;
+                var flags = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+                return (flags & AccountBits_AccountDisabled) == AccountBits_AccountDisabled;
             }
             set
             {
                 if (value)
                 {
                     // disable the account
-                    var adsObj = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+                    var flags = (int)DirectoryEntry.Properties["userAccountControl"].Value;
                     // Only the disable bit changes; other flags are kept.
-                    DirectoryEntry.Properties["userAccountControl"].Value = adsObj | AccountBits_AccountDisabled;
+                    DirectoryEntry.Properties["userAccountControl"].Value = flags | AccountBits_AccountDisabled;
                     DirectoryEntry.CommitChanges();
                 }
                 else
                 {
                     // enable the account
-                    var adsObj = (int)DirectoryEntry.Properties["userAccountControl"].Value;
-                    DirectoryEntry.Properties["userAccountControl"].Value = adsObj & ~AccountBits_AccountDisabled;
+                    var flags = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+                    DirectoryEntry.Properties["userAccountControl"].Value = flags & ~AccountBits_AccountDisabled;
                     DirectoryEntry.CommitChanges();
                 }
             }
@@ -242,7 +241,7 @@ namespace EvleTra.ActiveDirectoryJanitor
         {
             var rnd = new Random();
 
-            var max_retries = SettingsManager.DcRetryCount;
+            var maxRetries = SettingsManager.DcRetryCount;
             var retries = 0;
 
             while (true)
@@ -254,7 +253,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                 catch
                 {
                     retries++;
-                    if (retries == max_retries)
+                    if (retries == maxRetries)
                         throw;
                     Thread.Sleep(rnd.Next(1000, 5000));
                 }
@@ -330,7 +329,7 @@ namespace EvleTra.ActiveDirectoryJanitor
         /// Disables an account in active directory.
         /// </summary>
         /// <param name="ldapPath">LDAPPath</param>
-        public static void DisbleAccount(string ldapPath)
+        public static void DisableAccount(string ldapPath)
         {
             using (var dirEntry = new DirectoryEntry(ldapPath))
             {

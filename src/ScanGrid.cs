@@ -214,13 +214,11 @@ namespace EvleTra.ActiveDirectoryJanitor {
                 dataCell.MouseUp += DataRowTemplate_MouseUp;
             }
             if (FixedHeaderRows.Count > 0) {
-                EventHandler value = cell_MouseEnter;
-                EventHandler eventHandler = cell_MouseLeave;
                 ColumnManagerRow columnManagerRow =
                     (ColumnManagerRow)FixedHeaderRows[0];
                 foreach (ColumnManagerCell cell in columnManagerRow.Cells) {
-                    cell.MouseEnter += value;
-                    cell.MouseLeave += eventHandler;
+                    cell.MouseEnter += cell_MouseEnter;
+                    cell.MouseLeave += cell_MouseLeave;
                 }
             }
         }
@@ -230,12 +228,12 @@ namespace EvleTra.ActiveDirectoryJanitor {
         /// </summary>
         private void ScanGrid_KeyDown(object sender, KeyEventArgs e) {
             if (e.KeyCode == Keys.Space) {
-                bool flag = true;
+                bool check = true;
                 if (SelectedRows.Count > 0) {
-                    flag = !((ScanObjectRow)SelectedRows[0]).Checked;
+                    check = !((ScanObjectRow)SelectedRows[0]).Checked;
                 }
                 foreach (ScanObjectRow selectedRow in SelectedRows) {
-                    selectedRow.Checked = flag;
+                    selectedRow.Checked = check;
                 }
                 OnCheckedChanged();
             } else if (e.Control && e.KeyCode == Keys.A) {

@@ -25,13 +25,13 @@ namespace EvleTra.ActiveDirectoryJanitor {
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e) {
             if (ParentColumn.Index == 0) {
-                bool flag = ((ScanObjectRow)ParentRow).Checked;
+                bool isChecked = ((ScanObjectRow)ParentRow).Checked;
                 if (ParentRow.IsSelected) {
                     foreach (ScanObjectRow selectedRow in GridControl.SelectedRows) {
-                        selectedRow.Cells[0].Value = !flag;
+                        selectedRow.Cells[0].Value = !isChecked;
                     }
                 } else {
-                    Value = !flag;
+                    Value = !isChecked;
                     base.OnMouseDown(e);
                 }
                 ((ScanGrid)GridControl).OnCheckedChanged();

@@ -31,7 +31,7 @@ namespace EvleTra.ActiveDirectoryJanitor {
             try {
                 try {
                     row.State = ScanningState.Scanning;
-                    string text = "";
+                    string errorMessage = "";
                     // Every grid column is cast to ScanPropertyColumn, including the four base
                     // columns. A failing property does not stop the others, and only the last
                     // error message is kept.
@@ -43,13 +43,13 @@ namespace EvleTra.ActiveDirectoryJanitor {
                                     property.InvokeProperty(propertyScanner);
                                 row.SetCellValue(column.FieldName, value);
                             } catch (Exception ex) {
-                                text = ex.Message;
+                                errorMessage = ex.Message;
                             }
                         }
                     }
-                    if (!string.IsNullOrEmpty(text)) {
+                    if (!string.IsNullOrEmpty(errorMessage)) {
                         row.State = ScanningState.Error;
-                        row.SetCellValue("State", text);
+                        row.SetCellValue("State", errorMessage);
                     } else if (propertyScanner.Online) {
                         row.State = ScanningState.Done;
                     } else {
@@ -57,11 +57,11 @@ namespace EvleTra.ActiveDirectoryJanitor {
                     }
                 } catch (ThreadAbortException) {
                     row.State = ScanningState.Aborted;
-                } catch (Exception ex2) {
+                } catch (Exception ex) {
                     row.State = ScanningState.Error;
                     try {
-                        row.SetCellValue("State", "Error: " + ex2.Message);
-                        Tracer.Log("[EXCPETION}: " + ex2);
+                        row.SetCellValue("State", "Error: " + ex.Message);
+                        Tracer.Log("[EXCPETION}: " + ex);
                     } catch {
                     }
                 }

@@ -127,16 +127,16 @@ namespace EvleTra.ActiveDirectoryJanitor
 		private static void LoadSettings()
 		{
 			// Retrieves settings from the registry.
-			RegistryKey key1 = Microsoft.Win32.Registry.CurrentUser;
-			RegistryKey key2 = key1.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
+			RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+			RegistryKey regKey = hkcu.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
 
-			if (key2 != null)
+			if (regKey != null)
 			{
 				try
 				{
 					// The unboxing cast throws if the value is not a DWORD, for example a string,
 					// and the catch restores the default.
-					_threadCount = (int)key2.GetValue("ThreadCount", DefaultThreadCount);
+					_threadCount = (int)regKey.GetValue("ThreadCount", DefaultThreadCount);
 				}
 				catch
 				{
@@ -145,7 +145,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 				try
 				{
-					_specopsInventoryDatabaseServerName = (string)key2.GetValue("SpecopsInventoryDatabaseServerName", "");
+					_specopsInventoryDatabaseServerName = (string)regKey.GetValue("SpecopsInventoryDatabaseServerName", "");
 				}
 				catch
 				{
@@ -154,7 +154,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 				try
 				{
-					_dcRetryCount = (int)key2.GetValue("DcRetryCount", DefaultRetryCount);
+					_dcRetryCount = (int)regKey.GetValue("DcRetryCount", DefaultRetryCount);
 				}
 				catch
 				{
@@ -163,7 +163,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				try
 				{
 					// Stored as the strings "1" or "0"; any other value reads as false.
-					_connectToOfflineComputers = (key2.GetValue("ConnectToOfflineComputers", "0").ToString() == "1");
+					_connectToOfflineComputers = (regKey.GetValue("ConnectToOfflineComputers", "0").ToString() == "1");
 				}
 				catch
 				{
@@ -173,13 +173,13 @@ namespace EvleTra.ActiveDirectoryJanitor
 				try
 				{
 					// A missing value means true, but an unreadable one falls back to false.
-					_checkForUpdates = (key2.GetValue("CheckForUpdates", "1").ToString() == "1");
+					_checkForUpdates = (regKey.GetValue("CheckForUpdates", "1").ToString() == "1");
 				}
 				catch
 				{
 					_checkForUpdates = false;
 				}
-				key2.Close();
+				regKey.Close();
 			}
 		}
 		/// <summary>
@@ -187,25 +187,25 @@ namespace EvleTra.ActiveDirectoryJanitor
 		/// </summary>
 		public static void SaveSettings()
 		{
-			RegistryKey key1 = Microsoft.Win32.Registry.CurrentUser;
-			RegistryKey key2 = key1.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor", true);
+			RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+			RegistryKey regKey = hkcu.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor", true);
             
-			if (key2 == null)
+			if (regKey == null)
 			{
 				// Creates the key on the first save so later opens succeed.
-				key2 = key1.CreateSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
+				regKey = hkcu.CreateSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
 			}
 
-			if (key2 != null)
+			if (regKey != null)
 			{
-				key2.SetValue("ThreadCount", ThreadCount);
-				key2.SetValue("ConnectToOfflineComputers", ConnectToOfflineComputers ? "1" : "0");
+				regKey.SetValue("ThreadCount", ThreadCount);
+				regKey.SetValue("ConnectToOfflineComputers", ConnectToOfflineComputers ? "1" : "0");
 				// Logging is written but never read back by LoadSettings, so Tracer.Enabled starts
 				// from its own default.
-				key2.SetValue("Logging", Logging ? "1" : "0");
-				key2.SetValue("CheckForUpdates", CheckForUpdates ? "1" : "0");
-				key2.SetValue("SpecopsInventoryDatabaseServerName", SpecopsInventoryDatabaseServerName);
-				key2.Close();
+				regKey.SetValue("Logging", Logging ? "1" : "0");
+				regKey.SetValue("CheckForUpdates", CheckForUpdates ? "1" : "0");
+				regKey.SetValue("SpecopsInventoryDatabaseServerName", SpecopsInventoryDatabaseServerName);
+				regKey.Close();
 			}
 		}
 	}

@@ -50,8 +50,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			{
 				int accountFlags = (int)DirectoryEntry.Properties["userAccountControl"].Value;
 				// If flag: PasswordExpired is set then the object must change the password
-				int isFlag = accountFlags & AccountBits_PasswordExpired;
-				if (isFlag == AccountBits_PasswordExpired)
+				if ((accountFlags & AccountBits_PasswordExpired) == AccountBits_PasswordExpired)
 					return true;
 
 				// If "computed flag": PasswordExpired is set then the object must change the password
@@ -64,7 +63,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				long computedAccountFlags = long.Parse(DirectoryEntry.Properties["msDS-User-Account-Control-Computed"].Value.ToString());
 				// Only bit 0x800000 of the computed flags is tested; any other bits set in the
 				// value are ignored.
-				return (computedAccountFlags & 0x800000) == 0x800000;
+				return (computedAccountFlags & AccountBits_PasswordExpired) == AccountBits_PasswordExpired;
 			}
 		}
 
@@ -83,8 +82,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			get
 			{
 				int accountFlags = (int)DirectoryEntry.Properties["userAccountControl"].Value;
-				int isFlag = accountFlags & AccountBits_PasswordNeverExpires;
-				return (isFlag == AccountBits_PasswordNeverExpires);
+				return ((accountFlags & AccountBits_PasswordNeverExpires) == AccountBits_PasswordNeverExpires);
 			}
 		}
 
@@ -353,8 +351,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 						// Age is capped at 365 days, so the age part adds at most 20 for admins
 						// and at most 10 for others. Example: an admin whose password is 182.5
 						// days old and set to never expire scores 50 + 30 + 10 = 90.
-						double works = Math.Min(passwordAge.TotalDays, 365);
-						weight += works * 20 / 365;
+						double passwordAgeDays = Math.Min(passwordAge.TotalDays, 365);
+						weight += passwordAgeDays * 20 / 365;
 					}
 					else
 					{
@@ -363,8 +361,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 						DateTime t = PasswordLastSet;
 						if (t == DateTime.MinValue) t = CreatedTime;
-						double works = Math.Min((DateTime.UtcNow - t).TotalDays, 365);
-						weight += works * 10 / 365;
+						double passwordAgeDays = Math.Min((DateTime.UtcNow - t).TotalDays, 365);
+						weight += passwordAgeDays * 10 / 365;
 					}
 				}
 
@@ -418,7 +416,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			string domainControllerLastLogon = "";
 			int badPasswords = 0;
 			long lastLogonInt = 0, badPwdTimestamp = 0;
-			int myLogonCount = 0;
+			int totalLogonCount = 0;
 			// Only the general error is reset here; the per-attribute errors from an earlier call
 			// are kept.
 			distributedError = "";
@@ -505,7 +503,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 					try
 					{
 						if (entry.Properties.Contains("logonCount"))
-							myLogonCount += (int)entry.Properties["logonCount"].Value;
+							totalLogonCount += (int)entry.Properties["logonCount"].Value;
 					}
 					catch (Exception ex)
 					{
@@ -546,7 +544,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			if (string.IsNullOrEmpty(distributedError))
 			{
 				if (string.IsNullOrEmpty(distributedErrorLogonCount))
-					logonCount = myLogonCount;
+					logonCount = totalLogonCount;
 
 				if (string.IsNullOrEmpty(distributedErrorBadPasswordCount))
 					badPasswordCount = badPasswords;

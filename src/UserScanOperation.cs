@@ -70,53 +70,53 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		protected override void InitializeProperties()
 		{
-			string sFree = "";
-			// Outside a valid license, the columns that pass sFree show the trial marker text in
+			string licenseText = "";
+			// Outside a valid license, the columns that pass licenseText show the trial marker text in
 			// place of the value.
 			if (!Licensing.LicenseIsOk)
-				sFree = "(Hidden in trial)";
+				licenseText = "(Hidden in trial)";
 
 
-			Type prop = typeof(UserPropertyScanner);
-			AddScanProperty(new ScanProperty("OU", prop, "OU", 242, true, PropertyCost.AD_Cheap, "The organizational unit that the\ncomputer is contained in.", true, typeof(string)));
-			AddScanProperty(new ScanProperty("DisplayName", prop, "Display name", 100, true, PropertyCost.AD_Cheap, "", true, typeof(string), sFree, false));
-			AddScanProperty(new ScanProperty("IsAdmin", prop, "Administrator", 50, true, PropertyCost.AD_Cheap, "Flag indicating if the account is a member of the Domain Admins group", true, typeof(bool)));
+			Type userPropertyScannerType = typeof(UserPropertyScanner);
+			AddScanProperty(new ScanProperty("OU", userPropertyScannerType, "OU", 242, true, PropertyCost.AD_Cheap, "The organizational unit that the\ncomputer is contained in.", true, typeof(string)));
+			AddScanProperty(new ScanProperty("DisplayName", userPropertyScannerType, "Display name", 100, true, PropertyCost.AD_Cheap, "", true, typeof(string), licenseText, false));
+			AddScanProperty(new ScanProperty("IsAdmin", userPropertyScannerType, "Administrator", 50, true, PropertyCost.AD_Cheap, "Flag indicating if the account is a member of the Domain Admins group", true, typeof(bool)));
 			// The tooltip text must stay in step with the weights used in
 			// UserPropertyScanner.SecurityRiskWeight.
-			AddScanProperty(new ScanProperty("SecurityRiskWeight", prop, "Security risk", 40, true, PropertyCost.AD_Cheap, "A calculated value between 0 and 100 indicating how much of a security risk \nthe account may pose. The value is calculated as follows:\n\nAdmin accounts:\n+50\nPassword never expires +30\nPassword last set +0-20, 20 being 1 year+\n\nOther accounts:\nPassword never expires +20\nPassword last set +0-10, 10 being 1 year+", true, typeof(int), "", true));
-			AddScanProperty(new ScanProperty("Groups", prop, "Groups", 100, true, PropertyCost.AD_Cheap, "The complete list of security groups that the account is a member of", true, typeof(string)));
-			AddScanProperty(new ScanProperty("Description", prop, "Description", 100, true, PropertyCost.AD_Cheap, "The description of the user object.", true, typeof(string), sFree, false));
+			AddScanProperty(new ScanProperty("SecurityRiskWeight", userPropertyScannerType, "Security risk", 40, true, PropertyCost.AD_Cheap, "A calculated value between 0 and 100 indicating how much of a security risk \nthe account may pose. The value is calculated as follows:\n\nAdmin accounts:\n+50\nPassword never expires +30\nPassword last set +0-20, 20 being 1 year+\n\nOther accounts:\nPassword never expires +20\nPassword last set +0-10, 10 being 1 year+", true, typeof(int), "", true));
+			AddScanProperty(new ScanProperty("Groups", userPropertyScannerType, "Groups", 100, true, PropertyCost.AD_Cheap, "The complete list of security groups that the account is a member of", true, typeof(string)));
+			AddScanProperty(new ScanProperty("Description", userPropertyScannerType, "Description", 100, true, PropertyCost.AD_Cheap, "The description of the user object.", true, typeof(string), licenseText, false));
 
-			AddScanProperty(new ScanProperty("AccountLockedOut", prop, "Locked out", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the account is currently locked out", true, typeof(bool)));
-			AddScanProperty(new ScanProperty("LockOutTime", prop, "Locked out since", 100, true, PropertyCost.AD_Cheap, "If the account is locked out, this column displays the date when the lock out occured.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("AccountLockedOut", userPropertyScannerType, "Locked out", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the account is currently locked out", true, typeof(bool)));
+			AddScanProperty(new ScanProperty("LockOutTime", userPropertyScannerType, "Locked out since", 100, true, PropertyCost.AD_Cheap, "If the account is locked out, this column displays the date when the lock out occured.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
 
-			AddScanProperty(new ScanProperty("AccountDisabled", prop, "Disabled", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the account is currently disabled", true, typeof(bool)));
-			AddScanProperty(new ScanProperty("PasswordLastSet", prop, "Password changed", 100, true, PropertyCost.AD_Cheap, "The last time the password was changed for the account.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
-			AddScanProperty(new ScanProperty("PasswordNeverExpires", prop, "Password never expires", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the password for the account is set to Never expires", true, typeof(bool)));
-			AddScanProperty(new ScanProperty("PasswordExpired", prop, "Password expired", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the password has expired for the account", true, typeof(bool)));
-			AddScanProperty(new ScanProperty("PasswordMustBeChanged", prop, "Password must be changed", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the password must be changed at the next logon", true, typeof(bool)));
+			AddScanProperty(new ScanProperty("AccountDisabled", userPropertyScannerType, "Disabled", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the account is currently disabled", true, typeof(bool)));
+			AddScanProperty(new ScanProperty("PasswordLastSet", userPropertyScannerType, "Password changed", 100, true, PropertyCost.AD_Cheap, "The last time the password was changed for the account.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("PasswordNeverExpires", userPropertyScannerType, "Password never expires", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the password for the account is set to Never expires", true, typeof(bool)));
+			AddScanProperty(new ScanProperty("PasswordExpired", userPropertyScannerType, "Password expired", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the password has expired for the account", true, typeof(bool)));
+			AddScanProperty(new ScanProperty("PasswordMustBeChanged", userPropertyScannerType, "Password must be changed", 100, true, PropertyCost.AD_Cheap, "Flag indicating if the password must be changed at the next logon", true, typeof(bool)));
 
 			// DC_Medium marks columns that query every controller, so they cost more than values
 			// read from the directory entry alone.
-			AddScanProperty(new ScanProperty("LastLogon", prop, "Last logon", 100, true, PropertyCost.DC_Medium, "The time of the last logon for the account.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
-			AddScanProperty(new ScanProperty("LastLogonServer", prop, "Last DC", 100, true, PropertyCost.DC_Medium, "The domain controller that handled the last logon", true, typeof(string)));
-			AddScanProperty(new ScanProperty("LogonCount", prop, "Logons", 100, true, PropertyCost.DC_Medium, "The total number of logons for the account", true, typeof(int)));
-			AddScanProperty(new ScanProperty("Addresses", prop, "Email", 100, true, PropertyCost.AD_Cheap, "The email address for the user account", true, typeof(string), sFree, false));
-			AddScanProperty(new ScanProperty("PrincipalName", prop, "PrincipalName", 100, true, PropertyCost.AD_Cheap, "", true, typeof(string), sFree, false));
-			AddScanProperty(new ScanProperty("Manager", prop, "Manager", 100, true, PropertyCost.AD_Cheap, "Name of the manager for this user object as configured in Active Directory", true, typeof(string)));
+			AddScanProperty(new ScanProperty("LastLogon", userPropertyScannerType, "Last logon", 100, true, PropertyCost.DC_Medium, "The time of the last logon for the account.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("LastLogonServer", userPropertyScannerType, "Last DC", 100, true, PropertyCost.DC_Medium, "The domain controller that handled the last logon", true, typeof(string)));
+			AddScanProperty(new ScanProperty("LogonCount", userPropertyScannerType, "Logons", 100, true, PropertyCost.DC_Medium, "The total number of logons for the account", true, typeof(int)));
+			AddScanProperty(new ScanProperty("Addresses", userPropertyScannerType, "Email", 100, true, PropertyCost.AD_Cheap, "The email address for the user account", true, typeof(string), licenseText, false));
+			AddScanProperty(new ScanProperty("PrincipalName", userPropertyScannerType, "PrincipalName", 100, true, PropertyCost.AD_Cheap, "", true, typeof(string), licenseText, false));
+			AddScanProperty(new ScanProperty("Manager", userPropertyScannerType, "Manager", 100, true, PropertyCost.AD_Cheap, "Name of the manager for this user object as configured in Active Directory", true, typeof(string)));
 
-			AddScanProperty(new ScanProperty("ProfilePath", prop, "Profile path", 100, true, PropertyCost.AD_Cheap, "Path to the user profile for the user", true, typeof(string), sFree, false));
-			AddScanProperty(new ScanProperty("CreatedTime", prop, "Created", 100, true, PropertyCost.AD_Cheap, "The time when the user account was first created.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
-			AddScanProperty(new ScanProperty("AccountExpires", prop, "Expires", 100, true, PropertyCost.DC_Medium, "Time that the account will expire.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("ProfilePath", userPropertyScannerType, "Profile path", 100, true, PropertyCost.AD_Cheap, "Path to the user profile for the user", true, typeof(string), licenseText, false));
+			AddScanProperty(new ScanProperty("CreatedTime", userPropertyScannerType, "Created", 100, true, PropertyCost.AD_Cheap, "The time when the user account was first created.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("AccountExpires", userPropertyScannerType, "Expires", 100, true, PropertyCost.DC_Medium, "Time that the account will expire.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
 			// This column is marked AD_Cheap even though its value is read through the
 			// per-controller load.
-			AddScanProperty(new ScanProperty("BadPasswordCount", prop, "Wrong password attempts", 100, true, PropertyCost.AD_Cheap, "The total number of failed logons from all the Domain Controllers.\n\nNote that this value is cleared from a domain controller\nonce a successful logon is performed by that DC.", true, typeof(int)));
+			AddScanProperty(new ScanProperty("BadPasswordCount", userPropertyScannerType, "Wrong password attempts", 100, true, PropertyCost.AD_Cheap, "The total number of failed logons from all the Domain Controllers.\n\nNote that this value is cleared from a domain controller\nonce a successful logon is performed by that DC.", true, typeof(int)));
 
-			AddScanProperty(new ScanProperty("BadPasswordTime", prop, "Last wrong password", 100, true, PropertyCost.DC_Medium, "The last time a failed logon occured.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("BadPasswordTime", userPropertyScannerType, "Last wrong password", 100, true, PropertyCost.DC_Medium, "The last time a failed logon occured.\nThe value is displayed as GMT time.", true, typeof(DateTime)));
 
-			AddScanProperty(new ScanProperty("HomeDirectory", prop, "Home directory", 100, true, PropertyCost.AD_Cheap, "The path to the home directory for the user account", true, typeof(string), sFree, false));
+			AddScanProperty(new ScanProperty("HomeDirectory", userPropertyScannerType, "Home directory", 100, true, PropertyCost.AD_Cheap, "The path to the home directory for the user account", true, typeof(string), licenseText, false));
 			// This column is not shown by default, and its PropertyCost is Client_VeryExpensive.
-			AddScanProperty(new ScanProperty("InventoryLastHeartBeat", prop, "Caltafen Inventory Heartbeat", 85, false, PropertyCost.Client_VeryExpensive, "The heart beat time stamp for Caltafen Inventory. This is collected from the Caltafen Inventory server and indicates when the computer last reported inventory information.", true, typeof(DateTime)));
+			AddScanProperty(new ScanProperty("InventoryLastHeartBeat", userPropertyScannerType, "Caltafen Inventory Heartbeat", 85, false, PropertyCost.Client_VeryExpensive, "The heart beat time stamp for Caltafen Inventory. This is collected from the Caltafen Inventory server and indicates when the computer last reported inventory information.", true, typeof(DateTime)));
 		}
 
 
