@@ -153,8 +153,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                 UpdateRegistrationStatus();
 
 				// Move the browser up the same place as the menu:
-                Padding margin = new System.Windows.Forms.Padding(-5, -5, -5, -14);
-				pnlBrowser.Padding = margin;
+				pnlBrowser.Padding = new System.Windows.Forms.Padding(-5, -5, -5, -14);
 	
 				// If autoupdate then check for a new version asynchronously to avoid a delay in startup,
 				// otherwise the user has to use the "Check for updates" menu item.

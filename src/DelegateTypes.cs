@@ -12,7 +12,7 @@ namespace EvleTra.ActiveDirectoryJanitor
         public bool online;
         public string errorMessage;
         /// <summary>
-        /// pingTime has no unit given by the code that is shown here.
+        /// The round-trip time in milliseconds.
         /// </summary>
         public int pingTime;
     }

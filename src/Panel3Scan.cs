@@ -10,7 +10,6 @@ using SpecopsSoft.Gui;
 using SpecopsSoft.Net.ActiveDirectory;
 using Xceed.SmartUI;
 using Xceed.SmartUI.Controls.ToolBar;
-using XceedButtons = Xceed.SmartUI.Controls.ToolBar.SmartToolBar;
 
 namespace EvleTra.ActiveDirectoryJanitor
 {
@@ -40,7 +39,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		private SeparatorTool separatorTool1;
 		private SeparatorTool separatorTool2;
 		private MenuTool toolActions;
-		private XceedButtons toolBar;
+		private SmartToolBar toolBar;
 		private Tool toolExport;
 		private Tool toolScan;
 		private System.Windows.Forms.ToolTip toolTip1;

@@ -419,7 +419,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			Dirty = false;
 		}
         
-		#region Evets
+		#region Events
 		private void btnApply_Click(object sender, System.EventArgs e)
 		{
 			UpdateSettings();

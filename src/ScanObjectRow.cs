@@ -69,7 +69,7 @@ namespace EvleTra.ActiveDirectoryJanitor {
         }
         protected override void PaintBackground(GridPaintEventArgs e) {
             if (IsSelected) {
-                e.Graphics.FillRectangle(((Brush)brush), e.ClientRectangle);
+                e.Graphics.FillRectangle(brush, e.ClientRectangle);
             }
         }
         protected override Cell CreateCell(Column parentColumn) {

@@ -52,7 +52,7 @@ namespace EvleTra.ActiveDirectoryJanitor {
                     float x = 0f;
                     for (int i = 0; i < count; i++) {
                         rects[i] = new RectangleF(x,
-                            lineSpace, 3f, Math.Max(height - 4, 0));
+                            lineSpace, lineWidth, Math.Max(height - 4, 0));
                         x += 5f;
                     }
                     e.Graphics.FillRectangles(brush, rects);
