@@ -19,7 +19,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		private Panel4About _pnlAbout;
 		private Panel6Options _pnlOptions;
 
-        private Panel7Dcs pnlDcs;
+        private Panel7Dcs _pnlDcs;
         private Panel5Register _pnlRegister;
         private Panel8Properties _pnlProperties;
         private const string AdjComponentName = "Main";
@@ -77,7 +77,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                 _pnlScan.Theme = value;
                 _pnlAbout.Theme = value;
                 _pnlProperties.Theme = value;
-                pnlDcs.Theme = value;
+                _pnlDcs.Theme = value;
                 _pnlOptions.Theme = value;
                 _pnlRegister.Theme = value;
             }
@@ -121,7 +121,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                 _pnlAbout = new Panel4About(null, notifier);
                 _pnlRegister = new Panel5Register(null, notifier);
                 _pnlOptions = new Panel6Options(null, notifier);
-                pnlDcs = new Panel7Dcs(null, notifier);
+                _pnlDcs = new Panel7Dcs(null, notifier);
 
 				_pnlWelcome.NextPanel = _pnlPick;
 				_pnlPick.NextPanel = _pnlProperties;
@@ -133,7 +133,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                 AddChildPanel(_pnlScan);
                 AddChildPanel(_pnlAbout);
                 AddChildPanel(_pnlOptions);
-                AddChildPanel(pnlDcs);
+                AddChildPanel(_pnlDcs);
                 AddChildPanel(_pnlRegister);
                 AddChildPanel(_pnlProperties);
 
@@ -238,7 +238,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                     DisplayPanel(_pnlOptions);
                     break;
                 case "DomainControllers":
-                    DisplayPanel(pnlDcs);
+                    DisplayPanel(_pnlDcs);
                     break;
                 case "Updates":
                     CheckForNewVersions();
@@ -275,12 +275,12 @@ namespace EvleTra.ActiveDirectoryJanitor
 		{
 			// Store the window's left, top, width and height in the registry.
 			Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-			Microsoft.Win32.RegistryKey regKey = hkcu.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor", true);
+			Microsoft.Win32.RegistryKey regKey = hkcu.OpenSubKey(Program.ADJRegistryRoot, true);
 			try
 			{
 				if (regKey == null)
 				{
-					regKey = hkcu.CreateSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
+					regKey = hkcu.CreateSubKey(Program.ADJRegistryRoot);
 				}
 
 				// The window is restored to Normal first, so that normal bounds are stored rather
@@ -310,7 +310,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			// Restore the last window state from the registry.
 			
 			Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-			Microsoft.Win32.RegistryKey regKey = hkcu.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
+			Microsoft.Win32.RegistryKey regKey = hkcu.OpenSubKey(Program.ADJRegistryRoot);
 			
 			if (regKey != null)
 			{

@@ -88,7 +88,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         RegistryKey currentUser = Registry.CurrentUser;
                         // The key may not exist yet; a null key means every controller falls back
                         // to active.
-                        RegistryKey dcKey = currentUser.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor\\Domains\\" + Name);
+                        RegistryKey dcKey = currentUser.OpenSubKey(Program.ADJRegistryRoot + "\\Domains\\" + Name);
                         try
                         {
                             string[] dcs = GetDCPaths();
@@ -144,7 +144,7 @@ namespace EvleTra.ActiveDirectoryJanitor
             RegistryKey currentUser = Registry.CurrentUser;
             // Creates the key when it is missing so a first save succeeds; values for controllers
             // no longer listed stay in the key.
-            RegistryKey domain = currentUser.CreateSubKey("Software\\SpecopsSoft\\Active Directory Janitor\\Domains\\" + Name);
+            RegistryKey domain = currentUser.CreateSubKey(Program.ADJRegistryRoot + "\\Domains\\" + Name);
             try
             {
                 foreach (var domainController in DomainControllers)

@@ -128,7 +128,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		{
 			// Retrieves settings from the registry.
 			RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-			RegistryKey regKey = hkcu.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
+			RegistryKey regKey = hkcu.OpenSubKey(Program.ADJRegistryRoot);
 
 			if (regKey != null)
 			{
@@ -188,12 +188,12 @@ namespace EvleTra.ActiveDirectoryJanitor
 		public static void SaveSettings()
 		{
 			RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-			RegistryKey regKey = hkcu.OpenSubKey("Software\\SpecopsSoft\\Active Directory Janitor", true);
+			RegistryKey regKey = hkcu.OpenSubKey(Program.ADJRegistryRoot, true);
             
 			if (regKey == null)
 			{
 				// Creates the key on the first save so later opens succeed.
-				regKey = hkcu.CreateSubKey("Software\\SpecopsSoft\\Active Directory Janitor");
+				regKey = hkcu.CreateSubKey(Program.ADJRegistryRoot);
 			}
 
 			if (regKey != null)
